@@ -7,7 +7,7 @@ namespace LorriTia
 {
     public partial class MainPage : ContentPage
     {
-        private const string SiteUrl = "https://galvaria.app.br";
+        private static readonly string SiteUrl = Servidor.Endereco("https://galvaria.app.br");
 
         private bool verificandoAtualizacao;
         private bool atualizacaoExibida;

@@ -9,8 +9,8 @@ namespace LorriTia.Services;
 
 public static class AtualizacaoService
 {
-    private const string ApiUrl =
-        "https://updates.example/api/app/verificar_atualizacao.php";
+    private static readonly string ApiUrl =
+        Servidor.Endereco("https://updates.example/api/app/verificar_atualizacao.php");
 
     private static readonly HttpClient Http = new HttpClient
     {

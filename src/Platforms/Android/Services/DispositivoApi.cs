@@ -9,8 +9,8 @@ namespace LorriTia.Platforms.Android.Services;
 internal static class DispositivoApi
 {
     private const string Tag = "FCM_EM";
-    private const string RegistrarUrl =
-        "https://galvaria.app.br/api/app/registrar_dispositivo.php";
+    private static readonly string RegistrarUrl =
+        Servidor.Endereco("https://galvaria.app.br/api/app/registrar_dispositivo.php");
 
     /// <summary>
     /// One shared client for every call; a request slower than 20 seconds is cancelled.
