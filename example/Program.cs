@@ -1,6 +1,7 @@
 // The Android host's part: creates the application, launches its main activity and turns lines on standard input into device events.
 using Android.Content;
 using Android.Runtime;
+using Firebase.Messaging;
 using LorriTia;
 using Microsoft.Maui.Networking;
 
@@ -38,11 +39,23 @@ while (Aparelho.Atividade is { IsFinishing: false } && Console.ReadLine() is { }
         case "retry":
             Aparelho.Tocar();
             break;
+        case "push":
+            var campos = (argumento + "||").Split('|');
+            var dados = new[] { "title", "body", "url" }.Zip(campos)
+                .Where(c => c.Second != "").ToDictionary(c => c.First, c => c.Second);
+            FirebaseMessaging.Instance.Entregar(new RemoteMessage("aparelho", dados));
+            break;
+        case "tap":
+            Aparelho.TocarNotificacao();
+            break;
+        case "token":
+            FirebaseMessaging.Instance.NovoToken();
+            break;
         case "yes" or "no":
             Aparelho.Responder(partes[0] == "yes");
             break;
         default:
-            Console.WriteLine("comandos: screen, offline, online, link <endereço>, back, retry, yes, no, quit");
+            Console.WriteLine("comandos: screen, offline, online, link <endereço>, back, retry, yes, no, push <título>|<texto>|<url>, tap, token, quit");
             break;
     }
 }

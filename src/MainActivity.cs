@@ -32,6 +32,8 @@ public class MainActivity : MauiAppCompatActivity, IOnSuccessListener
     {
         base.OnCreate(savedInstanceState);
 
+        AbrirLinkDaNotificacao();
+
         FirebaseApp.InitializeApp(this);
 
         FirebaseMessaging.Instance
@@ -93,9 +95,31 @@ public class MainActivity : MauiAppCompatActivity, IOnSuccessListener
         if (intent != null)
         {
             Intent = intent;
+            AbrirLinkDaNotificacao();
         }
 
         OcultarStatusBar();
+    }
+
+    /// <summary>
+    /// A tapped notification's link replaces the site root: a loaded page opens it at once, a new one at its first
+    /// load.
+    /// </summary>
+    private void AbrirLinkDaNotificacao()
+    {
+        var url = Intent?.GetStringExtra("notification_url");
+
+        if (string.IsNullOrWhiteSpace(url))
+        {
+            return;
+        }
+
+        MainPage.LinkNotificacao = url;
+
+        if (Shell.Current?.CurrentPage is MainPage { IsLoaded: true } pagina)
+        {
+            pagina.CarregarSite();
+        }
     }
 
     /// <summary>

@@ -14,6 +14,11 @@ namespace LorriTia
         private bool monitorandoConexao;
         private bool primeiraCarga = true;
 
+        /// <summary>
+        /// A notification's link, opened by the next load in place of the site root.
+        /// </summary>
+        internal static string? LinkNotificacao { get; set; }
+
         public MainPage()
         {
             InitializeComponent();
@@ -120,7 +125,7 @@ namespace LorriTia
             SiteWebView.IsVisible = true;
         }
 
-        private void CarregarSite()
+        internal void CarregarSite()
         {
             if (!TemInternet())
             {
@@ -140,7 +145,8 @@ namespace LorriTia
                 LoadingIndicator.IsRunning = true;
             }
 
-            SiteWebView.Source = SiteUrl;
+            SiteWebView.Source = LinkNotificacao ?? SiteUrl;
+            LinkNotificacao = null;
         }
 
         private void SiteWebView_Navigating(

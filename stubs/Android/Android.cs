@@ -68,7 +68,7 @@ namespace Android.App
             Aparelho.Mostrar($"{GetType().Name} fechada");
         }
 
-        // The activity manager's part: a new activity runs create, resume and focus; a running SingleTop one gets the intent.
+        // The activity manager's part: a new activity is attached to its window, then created, resumed and focused.
         internal void Iniciar(Intent intent)
         {
             Intent = intent;

@@ -85,6 +85,18 @@ public static class Aparelho
         Atividade.Iniciar(intent);
     });
 
+    // The user taps the newest notification: it is dismissed and its content intent delivered.
+    public static void TocarNotificacao() => Executar(() =>
+    {
+        if (Notificacoes.Count > 0)
+        {
+            var (id, notificacao) = Notificacoes[^1];
+            Notificacoes.RemoveAt(Notificacoes.Count - 1);
+            Mostrar($"toca a notificação {id}");
+            Abrir(notificacao.ContentIntent!.Intent);
+        }
+    });
+
     public static void Voltar() => Executar(() => (Atividade as MauiAppCompatActivity)?.Voltar());
 
     public static void Responder(bool sim) => Executar(() =>

@@ -34,9 +34,24 @@ namespace Firebase.Messaging
     {
         public static FirebaseMessaging Instance { get; } = new();
 
-        internal string Token { get; set; } = Guid.NewGuid().ToString("N");
+        public string Token { get; private set; } = Guid.NewGuid().ToString("N");
 
         public Android.Gms.Tasks.Task GetToken() => new(new Java.Lang.String(Token));
+
+        // The device's side: Android hands a new token and each message to the app's service for MESSAGING_EVENT.
+        public void NovoToken()
+        {
+            Token = Guid.NewGuid().ToString("N");
+            Aparelho.Executar(() => Servico().OnNewToken(Token));
+        }
+
+        public void Entregar(RemoteMessage mensagem) => Aparelho.Executar(() => Servico().OnMessageReceived(mensagem));
+
+        private static FirebaseMessagingService Servico() =>
+            (FirebaseMessagingService)Activator.CreateInstance(Aparelho.App!.GetType().Assembly.GetTypes().First(tipo =>
+                tipo.GetCustomAttributes(typeof(Android.App.IntentFilterAttribute), false)
+                    .OfType<Android.App.IntentFilterAttribute>()
+                    .Any(filtro => filtro.Actions.Contains("com.google.firebase.MESSAGING_EVENT"))))!;
     }
 
     public class FirebaseMessagingService : Android.App.Service

@@ -84,37 +84,49 @@ public abstract class MauiApplication : Context, IPlatformApplication
 
 public class MauiAppCompatActivity : Activity
 {
-    private IWindow janela = null!;
+    private Microsoft.Maui.Controls.Window janela = null!;
+    private IMauiContext contexto = null!;
 
-    // Creates the window from the app, as MAUI's Android host does, and gives it, its shell and page a handler.
+    // Creates the window from the app, as MAUI's Android host does, and gives it a handler.
     protected override void OnCreate(Bundle? savedInstanceState)
     {
         base.OnCreate(savedInstanceState);
 
-        var contexto = new MauiContext(new Servicos(MauiApplication.Current.Services));
-        janela = MauiApplication.Current.Application.CreateWindow(new ActivationState(contexto));
-        Ligar(janela, new JanelaHandler(), contexto);
+        contexto = new MauiContext(new Servicos(MauiApplication.Current.Services));
+        janela = (Microsoft.Maui.Controls.Window)MauiApplication.Current.Application.CreateWindow(new ActivationState(contexto));
+        Ligar(janela, new JanelaHandler());
+        ((IWindow)janela).Created();
+    }
 
-        var pagina = ((Microsoft.Maui.Controls.Window)janela).Page!;
-        Ligar(pagina, new VistaHandler(), contexto);
+    // The window's content is attached once the activity shows, as on Android, so the page loads after OnCreate.
+    protected override void OnResume()
+    {
+        base.OnResume();
+
+        if (janela.IsActivated)
+        {
+            return;
+        }
+
+        var pagina = janela.Page!;
+        Ligar(pagina, new VistaHandler());
 
         if (pagina is Shell shell)
         {
             pagina = ((IShellContentController)shell.CurrentItem.CurrentItem.CurrentItem).GetOrCreateContent();
-            Ligar(pagina, new VistaHandler(), contexto);
+            Ligar(pagina, new VistaHandler());
         }
 
         foreach (var webView in pagina.GetVisualTreeDescendants().OfType<IWebView>())
         {
-            Ligar(webView, Aparelho.Navegador = new NavegadorHandler(), contexto);
+            Ligar(webView, Aparelho.Navegador = new NavegadorHandler());
         }
 
         Aparelho.Tela = pagina;
-        janela.Created();
-        janela.Activated();
+        ((IWindow)janela).Activated();
     }
 
-    private static void Ligar(IElement elemento, IElementHandler handler, IMauiContext contexto)
+    private void Ligar(IElement elemento, IElementHandler handler)
     {
         handler.SetMauiContext(contexto);
         elemento.Handler = handler;
@@ -123,7 +135,7 @@ public class MauiAppCompatActivity : Activity
     // With nothing in the window handling the back key, the activity finishes.
     internal void Voltar()
     {
-        if (!janela.BackButtonClicked())
+        if (!((IWindow)janela).BackButtonClicked())
         {
             Finish();
         }
@@ -133,8 +145,8 @@ public class MauiAppCompatActivity : Activity
     {
         base.Finish();
         Aparelho.Dialogo = null;
-        janela.Deactivated();
-        janela.Destroying();
+        ((IWindow)janela).Deactivated();
+        ((IWindow)janela).Destroying();
     }
 
     private sealed class JanelaHandler : WindowHandler

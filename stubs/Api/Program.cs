@@ -1,10 +1,13 @@
-// Stand-in for the site and its app API, on this machine: the site's pages and the update check.
+// Stand-in for the site and its app API, on this machine: the site's pages, the update check and the devices' registration.
+using System.Collections.Concurrent;
 using System.Text.Json.Nodes;
 
 ApiLorriTia.Criar(args).Run();
 
 public static class ApiLorriTia
 {
+    public static ConcurrentDictionary<string, JsonObject> Dispositivos { get; } = new();
+
     public static WebApplication Criar(string[] args)
     {
         var app = WebApplication.CreateBuilder(args).Build();
@@ -29,6 +32,21 @@ public static class ApiLorriTia
                 versao_atual = atual,
                 ultima_versao = ultima
             });
+        });
+
+        // A device is kept by its token: posting the same token again replaces it.
+        app.MapPost("/api/app/registrar_dispositivo.php", (JsonObject dispositivo) =>
+        {
+            var token = dispositivo["token"]?.GetValue<string>();
+
+            if (string.IsNullOrWhiteSpace(token))
+            {
+                return Results.Json(new { sucesso = false, mensagem = "Token não informado." }, statusCode: 400);
+            }
+
+            Dispositivos[token] = dispositivo;
+            Console.WriteLine($"dispositivo registrado: {dispositivo.ToJsonString()}");
+            return Results.Json(new { sucesso = true, mensagem = "Dispositivo registrado." });
         });
 
         app.MapFallback((HttpContext contexto) =>

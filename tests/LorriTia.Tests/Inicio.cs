@@ -15,10 +15,23 @@ public sealed class Servidor : IAsyncLifetime
     public string UltimaVersao { get; } = Path.GetTempFileName();
     public string Raiz { get; private set; } = "";
 
+    // While set, the server answers every POST with 503, as an API that is down would.
+    public bool Indisponivel { get; set; }
+
     public async Task InitializeAsync()
     {
         Publicar(1);
         api = ApiLorriTia.Criar(["--urls", "http://127.0.0.1:0", "--UltimaVersao", UltimaVersao]);
+        api.Use(async (contexto, proximo) =>
+        {
+            if (Indisponivel && contexto.Request.Method == "POST")
+            {
+                contexto.Response.StatusCode = 503;
+                return;
+            }
+
+            await proximo();
+        });
         await api.StartAsync();
         Raiz = api.Urls.First() + "/";
         Environment.SetEnvironmentVariable("LORRITIA_SERVIDOR", Raiz);
