@@ -31,7 +31,7 @@ while (Aparelho.Atividade is { IsFinishing: false } && Console.ReadLine() is { }
             Aparelho.Rede.NetworkAccess = NetworkAccess.Internet;
             break;
         case "link":
-            Aparelho.Executar(() => Aparelho.Navegador?.Carregar(argumento, WebNavigationEvent.NewPage));
+            Aparelho.Seguir(argumento);
             break;
         case "back":
             Aparelho.Voltar();

@@ -97,6 +97,9 @@ public static class Aparelho
         }
     });
 
+    // The user follows a link in the site.
+    public static void Seguir(string url) => Executar(() => Navegador?.Carregar(url, WebNavigationEvent.NewPage));
+
     public static void Voltar() => Executar(() => (Atividade as MauiAppCompatActivity)?.Voltar());
 
     public static void Responder(bool sim) => Executar(() =>

@@ -82,7 +82,7 @@ public abstract class Inicio
     }
 
     protected void Seguir(string url) =>
-        Navegar(() => Aparelho.Executar(() => Aparelho.Navegador!.Carregar(url, WebNavigationEvent.NewPage)));
+        Navegar(() => Aparelho.Seguir(url));
 
     protected static bool Visivel(string nome) =>
         Aparelho.Executar(() => Aparelho.Tela!.FindByName<VisualElement>(nome).IsVisible);

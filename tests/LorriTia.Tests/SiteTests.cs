@@ -36,7 +36,7 @@ public class SiteTests(Servidor servidor) : Inicio
 
         // A navigation while offline is cancelled: it never completes.
         var navegacoes = Navegacoes.Count;
-        Aparelho.Executar(() => Aparelho.Navegador!.Carregar(servidor.Raiz + "outra", WebNavigationEvent.NewPage));
+        Aparelho.Seguir(servidor.Raiz + "outra");
         Assert.Equal(navegacoes, Aparelho.Executar(() => Navegacoes.Count));
         Assert.True(Visivel("ErrorContainer"));
 
