@@ -128,7 +128,7 @@ public class MainActivity : MauiAppCompatActivity, IOnSuccessListener
     /// </summary>
     private void SolicitarPermissaoNotificacoes()
     {
-        if ((int)Build.VERSION.SdkInt < 33)
+        if (Build.VERSION.SdkInt < BuildVersionCodes.Tiramisu)
             return;
 
         if (CheckSelfPermission(Android.Manifest.Permission.PostNotifications) != Permission.Granted)
