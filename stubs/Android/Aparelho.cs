@@ -23,7 +23,6 @@ public static class Aparelho
     public static List<Uri> Abertos { get; } = new();
     public static RedeDoAparelho Rede { get; } = new();
 
-    public static MauiApplication? App { get; internal set; }
     public static Activity? Atividade { get; private set; }
     public static Page? Tela { get; internal set; }
     public static NavegadorHandler? Navegador { get; internal set; }

@@ -48,7 +48,7 @@ namespace Firebase.Messaging
         public void Entregar(RemoteMessage mensagem) => Aparelho.Executar(() => Servico().OnMessageReceived(mensagem));
 
         private static FirebaseMessagingService Servico() =>
-            (FirebaseMessagingService)Activator.CreateInstance(Aparelho.App!.GetType().Assembly.GetTypes().First(tipo =>
+            (FirebaseMessagingService)Activator.CreateInstance(Microsoft.Maui.MauiApplication.Current.GetType().Assembly.GetTypes().First(tipo =>
                 tipo.GetCustomAttributes(typeof(Android.App.IntentFilterAttribute), false)
                     .OfType<Android.App.IntentFilterAttribute>()
                     .Any(filtro => filtro.Actions.Contains("com.google.firebase.MESSAGING_EVENT"))))!;

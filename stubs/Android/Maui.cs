@@ -42,7 +42,6 @@ public abstract class MauiApplication : Context, IPlatformApplication
         Instalar(typeof(Launcher), "SetDefault", new Lancador());
 
         Application = Services.GetRequiredService<IApplication>();
-        Aparelho.App = this;
     }
 
     private static void Instalar(Type fachada, string metodo, object implementacao) =>
